@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using JMine2;
 using Xunit;
 
 namespace JMine2.Tests;

@@ -1,5 +1,4 @@
 using System;
-using JMine2;
 using Xunit;
 
 namespace JMine2.Tests;
