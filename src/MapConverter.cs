@@ -15,9 +15,9 @@ public static class MapConverter
 {
     public static string ToString(uint width, sbyte[] map)
     {
-        // Width must fit in the single leading byte, so larger widths are clamped; a clamped width
-        // no longer matches the map's real row length.
-        if (width > 100) width = 100;
+        // Width must fit in the single leading byte, so widths above 255 are clamped; a clamped
+        // width no longer matches the map's real row length.
+        if (width > byte.MaxValue) width = byte.MaxValue;
         var raw = ConvertMapToBytes(map, (byte)width);
         // The 20-byte SHA-1 of width plus cells is both the key seed and the trailer checked on
         // load.

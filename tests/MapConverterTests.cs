@@ -18,11 +18,13 @@ public class MapConverterTests
     }
 
     [Fact]
-    public void WidthAbove100ComesBackAs100()
+    public void WidthUpTo255ComesBackWholeAndWiderComesBackAs255()
     {
         MapConverter.ToMap(MapConverter.ToString(150, MAP), out var width);
+        MapConverter.ToMap(MapConverter.ToString(300, MAP), out var clamped);
 
-        Assert.Equal(100u, width);
+        Assert.Equal(150u, width);
+        Assert.Equal(255u, clamped);
     }
 
     [Fact]
