@@ -338,33 +338,32 @@ public class MineSweeper : DependencyObject
 
     private Block[] GetNeighbors(uint index)
     {
-        // Here width holds Width-1 (last column) and yfarst holds Height-1 (last row). Neighbour
-        // sets mirror CalculateBlocks: 3 at corners, 5 on edges, 8 inside.
-        uint x = index % Width, y = index / Width, width = Width - 1u, xlast2 = Width - 2u, yfarst = Height - 1u, ylast2 = Height - 2u;
+        // Neighbour sets mirror CalculateBlocks: 3 at corners, 5 on edges, 8 inside.
+        uint x = index % Width, y = index / Width, xlast = Width - 1u, xlast2 = Width - 2u, ylast = Height - 1u, ylast2 = Height - 2u;
         switch (y)
         {
             case 0:
                 switch (x)
                 {
                     case 0: return new Block[] { GetBlock(1, 0), GetBlock(0, 1), GetBlock(1, 1) };
-                    case var n when n == width:
-                        return new Block[] { GetBlock(xlast2, 0), GetBlock(xlast2, 1), GetBlock(width, 1) };
+                    case var n when n == xlast:
+                        return new Block[] { GetBlock(xlast2, 0), GetBlock(xlast2, 1), GetBlock(xlast, 1) };
                     default: return new Block[] { GetBlock(x - 1, 0), GetBlock(x - 1, 1), GetBlock(x, 1), GetBlock(x + 1, 1), GetBlock(x + 1, 0) };
                 }
-            case var n when n == yfarst:
+            case var n when n == ylast:
                 switch (x)
                 {
-                    case 0: return new Block[] { GetBlock(0, ylast2), GetBlock(1, ylast2), GetBlock(1, yfarst) };
-                    case var u when u == width:
-                        return new Block[] { GetBlock(xlast2, yfarst), GetBlock(xlast2, ylast2), GetBlock(width, ylast2) };
-                    default: return new Block[] { GetBlock(x - 1, yfarst), GetBlock(x - 1, ylast2), GetBlock(x, ylast2), GetBlock(x + 1, ylast2), GetBlock(x + 1, yfarst) };
+                    case 0: return new Block[] { GetBlock(0, ylast2), GetBlock(1, ylast2), GetBlock(1, ylast) };
+                    case var u when u == xlast:
+                        return new Block[] { GetBlock(xlast2, ylast), GetBlock(xlast2, ylast2), GetBlock(xlast, ylast2) };
+                    default: return new Block[] { GetBlock(x - 1, ylast), GetBlock(x - 1, ylast2), GetBlock(x, ylast2), GetBlock(x + 1, ylast2), GetBlock(x + 1, ylast) };
                 }
             default:
                 switch (x)
                 {
                     case 0: return new Block[] { GetBlock(0, y - 1), GetBlock(1, y - 1), GetBlock(1, y), GetBlock(1, y + 1), GetBlock(0, y + 1) };
-                    case var n when n == width:
-                        return new Block[] { GetBlock(width, y - 1), GetBlock(xlast2, y - 1), GetBlock(xlast2, y), GetBlock(xlast2, y + 1), GetBlock(width, y + 1) };
+                    case var n when n == xlast:
+                        return new Block[] { GetBlock(xlast, y - 1), GetBlock(xlast2, y - 1), GetBlock(xlast2, y), GetBlock(xlast2, y + 1), GetBlock(xlast, y + 1) };
                     default: return new Block[] { GetBlock(x - 1, y - 1), GetBlock(x, y - 1), GetBlock(x + 1, y - 1), GetBlock(x - 1, y), GetBlock(x + 1, y), GetBlock(x - 1, y + 1), GetBlock(x, y + 1), GetBlock(x + 1, y + 1) };
                 }
         }
