@@ -119,8 +119,8 @@ public class MineSweeper : DependencyObject
     /// </summary>
     private void CalculateBlocks(ref sbyte[,] map)
     {
-        uint width = Width, xlast = width - 1, xlast2 = width - 2;
-        uint height = Height, ylast = height - 1, ylast2 = height - 2;
+        uint xlast = Width - 1, xlast2 = Width - 2;
+        uint ylast = Height - 1, ylast2 = Height - 2;
 
         if (map[0, 0] != -1)
             map[0, 0] = (sbyte)new sbyte[] { map[0, 1], map[1, 0], map[1, 1] }.Count(x => x == -1);
@@ -185,7 +185,7 @@ public class MineSweeper : DependencyObject
         if (State == MineSweeperState.Ready)
         {
             State = MineSweeperState.Playing;
-            Log("Start", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
+            Log("Start", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"));
             SW.Start();
         }
 
