@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -51,14 +52,10 @@ public static class MapConverter
     /// </summary>
     internal static byte[] AttachHash(byte[] data, byte[] hash)
     {
-        var buf = data;
-        var sig = hash;
         int size = 0;
-        var result = new byte[buf.Length + sig.Length];
-        var span = new ReadOnlySpan<byte>(buf);
-        span.CopyTo(new Span<byte>(result).Slice(size, span.Length)); size += span.Length;
-        var span2 = new ReadOnlySpan<byte>(sig);
-        span2.CopyTo(new Span<byte>(result).Slice(size, span2.Length)); size += span2.Length;
+        var result = new byte[data.Length + hash.Length];
+        new ReadOnlySpan<byte>(data).CopyTo(new Span<byte>(result).Slice(size, data.Length)); size += data.Length;
+        new ReadOnlySpan<byte>(hash).CopyTo(new Span<byte>(result).Slice(size, hash.Length));
         return result;
     }
 
@@ -77,7 +74,7 @@ public static class MapConverter
     }
 
     private static (byte[] data, byte[] hash) DetachHash(byte[] data)
-        => (data[..^20], data[^20..]);
+        => (data[..^SHA1.HashSizeInBytes], data[^SHA1.HashSizeInBytes..]);
 
     internal static byte[] Decompress(byte[] data)
     {
@@ -108,7 +105,7 @@ public static class MapConverter
     /// </summary>
     internal static byte[] GenerateKey(byte[] hash)
     {
-        var hex = new System.Collections.Generic.List<byte>(hash);
+        var hex = new List<byte>(hash);
 
         hex.Insert(1, hex[0].Xor(0x03));
         hex.Insert(3, hex[2].Xor(0x8d));
