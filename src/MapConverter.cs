@@ -23,8 +23,8 @@ public static class MapConverter
         // The 20-byte SHA-1 of width plus cells is both the key seed and the trailer checked on
         // load.
         var key = SHA1.HashData(raw);
-        var pro = CreateAes(key).EncryptEcb(Compress(raw), PaddingMode.PKCS7);
-        return Base91.Encode(AttachHash(pro, key));
+        var encrypted = CreateAes(key).EncryptEcb(Compress(raw), PaddingMode.PKCS7);
+        return Base91.Encode(AttachHash(encrypted, key));
     }
 
     /// <summary>
@@ -40,10 +40,10 @@ public static class MapConverter
 
     internal static byte[] Compress(byte[] data)
     {
-        using var msI = new MemoryStream();
-        using (var gz = new GZipStream(msI, CompressionMode.Compress))
+        using var msO = new MemoryStream();
+        using (var gz = new GZipStream(msO, CompressionMode.Compress))
             gz.Write(data);
-        return msI.ToArray();
+        return msO.ToArray();
     }
 
     /// <summary>
