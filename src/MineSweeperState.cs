@@ -1,8 +1,5 @@
 namespace JMine2;
 
-/// <summary>
-/// Custom presumably uses user-chosen dimensions; this enum is not referenced in these files.
-/// </summary>
 public enum DifficultyMode
 {
     Easy,
